@@ -35,7 +35,7 @@ namespace Agilent.SAPhysics.DSPSignal
         /// <param name="size">The size.</param>
         /// <param name="newBufferOffset">The offset within the allocation where the sized buffer begins.</param>
         /// <returns>The raw buffer.</returns>
-        Array Allocate(int size, ref int newBufferOffset);
+        Array Allocate(int size, out int newBufferOffset);
     }
 
     /// <summary>

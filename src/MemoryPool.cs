@@ -48,7 +48,7 @@ namespace Agilent.SAPhysics.DSPSignal
         /// <summary>
         ///  Allocate memory and return it in an array object
         /// </summary>
-        public Array Allocate(int size, ref int newBufferOffset)
+        public Array Allocate(int size, out int newBufferOffset)
         {
             // Each call returns a new array with offset 0; nothing is pooled or reused.
             T[] array = new T[size];
