@@ -11,6 +11,35 @@ namespace Agilent.SAPhysics.DSPSignal
     public static class SignalEnumerator
     {
         /// <summary>
+        /// IEnumerable extension that enumerates all NumberOfPoints points of a signal, each as a
+        /// list of its DataElementsPerPoint elements, for LINQ and PLINQ.
+        /// </summary>
+        /// <typeparam name="T">Type of the data in the signal's buffer</typeparam>
+        /// <param name="signal">Signal to provide the enumeration for</param>
+        /// <returns>Enumerated collection of the signal's points</returns>
+        /// <exception cref="ArrayTypeMismatchException">The object assigned to the
+        /// generic type does not match the type of the data in the buffer.</exception>
+        public static IEnumerable<IList<T>> Enumerate<T>(this Signal signal)
+        {
+            return new SignalEnumerable<T>(signal, 0, signal.NumberOfPoints);
+        }
+
+        /// <summary>
+        /// IEnumerable extension that enumerates a range of a signal's points.
+        /// </summary>
+        /// <typeparam name="T">Type of the data in the signal's buffer</typeparam>
+        /// <param name="signal">Signal to provide the enumeration for</param>
+        /// <param name="start">First point to include, inclusive</param>
+        /// <param name="stop">Stop point of the enumeration, exclusive</param>
+        /// <returns>Enumerated collection of the signal's points</returns>
+        /// <exception cref="ArrayTypeMismatchException">The object assigned to the
+        /// generic type does not match the type of the data in the buffer.</exception>
+        public static IEnumerable<IList<T>> Enumerate<T>(this Signal signal, int start, int stop)
+        {
+            return new SignalEnumerable<T>(signal, start, stop);
+        }
+
+        /// <summary>
         /// Provides a wrapper to array segments that simulates datapoints.
         /// </summary>
         private class DataPoint<T> : IList<T>
@@ -235,7 +264,8 @@ namespace Agilent.SAPhysics.DSPSignal
                     (canonicalStop > signal.NumberOfPoints))
                     throw new ArgumentOutOfRangeException();
 
-                m_Offset = canonicalStart + signal.NumberOfPoints;
+                // The offset is an element index into the buffer; the length counts points.
+                m_Offset = signal.Data.Offset + canonicalStart * signal.DataElementsPerPoint;
                 m_Length = canonicalStop - canonicalStart;
             }
 
@@ -250,8 +280,8 @@ namespace Agilent.SAPhysics.DSPSignal
             }
 
             /// <summary>
-            /// Splits m_Length into partitionCount contiguous, rounded slices. For example, length
-            /// 10 and 3 partitions give stops 3, 7 and 10, so the slices are 3, 4 and 3.
+            /// Splits m_Length points into partitionCount contiguous, rounded slices. For example,
+            /// length 10 and 3 partitions give stops 3, 7 and 10, so the slices are 3, 4 and 3.
             /// </summary>
             private IList<Enumerator> GeneratePartitions(int partitionCount)
             {
@@ -267,7 +297,7 @@ namespace Agilent.SAPhysics.DSPSignal
                     int stop = (int)Math.Round(((i + 1) * m_Length) / (double)partitionCount);
                     // Every partition receives m_Offset as its reference, so the keys they report
                     // share one origin and stay ordered across partitions.
-                    l.Add(new Enumerator(buffer, m_Offset + previousStop,
+                    l.Add(new Enumerator(buffer, m_Offset + previousStop * dataElementsPerPoint,
                         stop - previousStop, dataElementsPerPoint, m_Offset));
                     previousStop = stop;
                 }
@@ -307,10 +337,12 @@ namespace Agilent.SAPhysics.DSPSignal
                 {
                     this.m_Buffer = buffer;
                     this.m_Initial = initial;
-                    this.m_Index = initial;
-                    // The end is clamped to the buffer length, so a range running past the array
-                    // stops early instead of reading outside it.
-                    this.m_End = Math.Min(initial + length, buffer.Length);
+                    // Begins one point before the first, because MoveNext moves forward before the
+                    // first read.
+                    this.m_Index = initial - order;
+                    // The length is in points. The end is clamped to the buffer length, so a range
+                    // running past the array stops early instead of reading outside it.
+                    this.m_End = Math.Min(initial + length * order, buffer.Length);
                     this.m_Order = order;
                     this.m_Ref = reference;
                 }
@@ -341,7 +373,7 @@ namespace Agilent.SAPhysics.DSPSignal
 
                 public bool MoveNext()
                 {
-                    if (m_Index < m_End)
+                    if (m_Index + m_Order < m_End)
                     {
                         m_Index += m_Order;
                         return true;
@@ -352,7 +384,7 @@ namespace Agilent.SAPhysics.DSPSignal
 
                 public void Reset()
                 {
-                    this.m_Index = m_Initial;
+                    this.m_Index = m_Initial - m_Order;
                 }
             }
         }
