@@ -22,7 +22,7 @@ namespace Agilent.SAPhysics.DSPSignal
         /// <param name="allowResize">true indicates buffer length may change, false indicates data buffer length is fixed</param>
         public DataBuffer(T[] buffer, int length, int offset, bool allowResize)
         {
-            // The element type is taken from T. This constructor accepts int, float and double.
+            // The element type is taken from T. This constructor accepts int, float, double and ulong.
             if (typeof(T) == typeof(int))
             {
                 m_DataType = DataType.Int;
@@ -35,10 +35,14 @@ namespace Agilent.SAPhysics.DSPSignal
             {
                 m_DataType = DataType.Double;
             }
+            else if (typeof(T) == typeof(ulong))
+            {
+                m_DataType = DataType.UInt64;
+            }
             else
             {
                 m_DataType = DataType.Invalid;
-                throw new Exception("DataBuffer.DataBuffer() - Data type is not supported. Use int, float, or double");
+                throw new Exception("DataBuffer.DataBuffer() - Data type is not supported. Use int, float, UInt64, or double");
             }
             
             if (buffer == null)
@@ -74,7 +78,7 @@ namespace Agilent.SAPhysics.DSPSignal
         /// <param name="memoryPool">memory pool to use for raw memory management</param>
         public DataBuffer(T[] buffer, int length, int offset, bool allowResize, IMemoryPool memoryPool)
         {
-            // This overload also accepts ulong, so pool-backed buffers can use UInt64.
+            // The same types as the constructor without a pool.
             if (typeof(T) == typeof(int))
             {
                 m_DataType = DataType.Int;

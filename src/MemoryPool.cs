@@ -14,7 +14,7 @@ namespace Agilent.SAPhysics.DSPSignal
         /// </summary>
         public MemoryPool()
         {
-            // Only int, float and double are supported; any other T throws from the constructor.
+            // Only int, float, double and ulong are supported; any other T throws from the constructor.
             if (typeof(T) == typeof(int))
             {
                 m_DataType = DataType.Int;
@@ -27,10 +27,14 @@ namespace Agilent.SAPhysics.DSPSignal
             {
                 m_DataType = DataType.Double;
             }
+            else if (typeof(T) == typeof(ulong))
+            {
+                m_DataType = DataType.UInt64;
+            }
             else
             {
                 m_DataType = DataType.Invalid;
-                throw new System.Exception("MemoryPool.MemoryPool() - Data type is not supported. Use int, float, or double");
+                throw new System.Exception("MemoryPool.MemoryPool() - Data type is not supported. Use int, float, UInt64, or double");
             }
         }
 

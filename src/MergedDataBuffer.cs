@@ -59,7 +59,7 @@ namespace Agilent.SAPhysics.DSPSignal
                     (typeof(T) == typeof(ulong) && m_DataType != Agilent.SAPhysics.DSPSignal.DataType.UInt64))
             {
                 m_DataType = Agilent.SAPhysics.DSPSignal.DataType.Invalid;
-                throw new Exception("DataBuffer.DataBuffer() - Data type is not supported. Use int, float, or double");
+                throw new Exception("DataBuffer.DataBuffer() - Data type is not supported. Use int, float, UInt64, or double");
             }
         }
 

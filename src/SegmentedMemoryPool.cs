@@ -39,7 +39,7 @@ namespace Agilent.SAPhysics.DSPSignal
             else
             {
                 m_DataType = DataType.Invalid;
-                throw new Exception("SegmentedMemoryPool.SegmentedMemoryPool() - Data type is not supported. Use int, float, or double");
+                throw new Exception("SegmentedMemoryPool.SegmentedMemoryPool() - Data type is not supported. Use int, float, UInt64, or double");
             }
 
             // Checked after the type check, so an unsupported T is reported first.
