@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Agilent.Common.MemoryManager;
 using Agilent.SAPhysics.DSPSignal;
 using Xunit;
@@ -44,6 +45,25 @@ namespace DSPSignalTests
             DSPSignal floats = new DSPSignal(4, new SegmentedMemoryPool<float>(new ArrayManager<float>(8)));
             Assert.Equal(4, floats.SegmentAsFloat.Length);
             Assert.Throws<InvalidOperationException>(() => floats.SegmentAsDouble);
+        }
+
+        [Fact]
+        public void UInt64PoolGivesAMergedBufferInItsSegment()
+        {
+            SegmentedMemoryPool<ulong> pool = new SegmentedMemoryPool<ulong>(new ArrayManager<ulong>(64));
+            HistogramSignal histogram = new HistogramSignal(pool);
+            Assert.True(histogram.CreateMergedBuffer(new[] { 4, 4, 4 }));
+
+            MergedDataBuffer<ulong> merged = Assert.IsType<MergedDataBuffer<ulong>>(histogram.Data);
+            Assert.Equal(DataType.UInt64, merged.DataType);
+            Assert.Same(pool.CurrentSegment.InnerArray(), merged.Buffer);
+            Assert.Equal(new[] { 0, 4, 8 }, new uint[] { 0, 1, 2 }.Select(i => merged.GetBuffer(i).Offset - pool.CurrentSegmentOffset));
+            Assert.All(new uint[] { 0, 1, 2 }, i => Assert.Equal(4, merged.GetBuffer(i).Length));
+
+            ((DataBuffer<ulong>)merged.GetBuffer(1))[2] = ulong.MaxValue;
+            Assert.Equal(ulong.MaxValue, merged.GetBuffer(1).Enumerate<ulong>().ElementAt(2));
+            Assert.DoesNotContain(ulong.MaxValue, merged.GetBuffer(0).Enumerate<ulong>());
+            Assert.DoesNotContain(ulong.MaxValue, merged.GetBuffer(2).Enumerate<ulong>());
         }
 
         [Fact]
