@@ -386,13 +386,16 @@ namespace Agilent.SAPhysics.DSPSignal
         public IDataBuffer Clone()
         {
             int offset = 0;
-            // The copy keeps the same pool and resize setting. With a segmented pool this
-            // allocation may move the pool's current segment.
+            // The data is taken first: with a segmented pool the allocation below may move the
+            // pool's current segment, and this buffer's Offset follows it.
+            DataBuffer<T> source = new DataBuffer<T>(new T[m_Length], m_Length, 0, false);
+            source.CopyFrom(this, m_Length);
+            // The copy keeps the same pool and resize setting.
             DataBuffer<T> retData = new DataBuffer<T>(
                 (T[])m_MemoryPool.Allocate(m_Length, out offset), 
                 m_Length, offset, m_AllowResize, m_MemoryPool);
             
-            retData.CopyFrom(this, m_Length);
+            retData.CopyFrom(source, m_Length);
             
             return retData;
         }

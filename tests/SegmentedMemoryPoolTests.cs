@@ -37,6 +37,21 @@ namespace DSPSignalTests
         }
 
         [Fact]
+        public void CloneKeepsTheDataWhenItsAllocationMovesTheSegment()
+        {
+            ArrayManager<double> manager = new ArrayManager<double>(16);
+            SegmentedMemoryPool<double> pool = new SegmentedMemoryPool<double>(manager);
+            DSPSignal signal = new DSPSignal(4, pool);
+            DataBufferFactory.Create(4, new SegmentedMemoryPool<double>(manager));
+            DataBufferFactory.Create(6, pool);
+            signal.CopyFrom(new double[] { 1, 2, 3, 4 }, 4);
+
+            DSPSignal clone = (DSPSignal)signal.Clone();
+            Assert.Equal(0, clone.Data.Offset);
+            Assert.Equal(new double[] { 1, 2, 3, 4 }, clone.Data.Enumerate<double>());
+        }
+
+        [Fact]
         public void SegmentsAreRefusedForOtherPools()
         {
             DSPSignal plain = new DSPSignal(4);
