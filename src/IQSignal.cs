@@ -129,6 +129,7 @@ namespace Agilent.SAPhysics.DSPSignal
                             this.NumberOfPoints = numPoints;
                             this.SamplePeriod = adcSource.SamplePeriod;
                             MergedDataBuffer<int> intBufferA = adcSource.Data as MergedDataBuffer<int>;
+                            uint activeA = intBufferA.ActiveBuffer;
                             switch (this.m_Data.DataType)
                             {
                                 case DataType.Double:
@@ -205,6 +206,10 @@ namespace Agilent.SAPhysics.DSPSignal
                                     }
                                     break;
                             }
+                            // The result is in part 0, so the destination is left there, and the
+                            // source goes back to the part it had.
+                            ((IMergedDataBuffer)this.m_Data).ActiveBuffer = 0;
+                            intBufferA.ActiveBuffer = activeA;
 
                             // Leaves the loop so the merged result is not overwritten by the
                             // single-buffer path.

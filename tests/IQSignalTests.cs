@@ -54,6 +54,8 @@ namespace DSPSignalTests
             Assert.Equal(4, iq.NumberOfPoints);
             IDataBuffer joined = ((IMergedDataBuffer)iq.Data).GetBuffer(0);
             Assert.Equal(new double[] { 1, 0, 2, 0, 3, 0, 4, 0 }, joined.Enumerate<double>());
+            Assert.Equal(joined.Enumerate<double>(), iq.Data.Enumerate<double>());
+            Assert.Equal(0u, samples.ActiveBuffer);
         }
     }
 }
