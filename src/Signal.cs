@@ -285,8 +285,9 @@ namespace Agilent.SAPhysics.DSPSignal
                 }
 
                 int destLen = m_NumberOfPoints * DataElementsPerPoint;
-                // numPoints is scaled by this signal's elements per point, not the source's.
-                int sourceLen = System.Math.Min(source.Length, numPoints * DataElementsPerPoint);
+                // numPoints is scaled by this signal's elements per point, not the source's, and
+                // the source holds only the elements after the start.
+                int sourceLen = System.Math.Min(System.Math.Max(0, source.Length - startPoint * DataElementsPerPoint), numPoints * DataElementsPerPoint);
                 int copyLen = System.Math.Min(destLen, sourceLen);
 
                 // The source start is in points, scaled to elements; the destination always starts

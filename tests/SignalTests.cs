@@ -101,6 +101,8 @@ namespace DSPSignalTests
             Assert.True(target.CopyFrom(source.Data, 1, 2));
             Assert.Equal(new double[] { 2.5, 3.5, 3.5 }, target.Data.Enumerate<double>());
             Assert.Equal(2, target.NumberOfPoints);
+            Assert.True(target.CopyFrom(source.Data, 2, 3));
+            Assert.Equal(1, target.NumberOfPoints);
         }
 
         [Fact]
