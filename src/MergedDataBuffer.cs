@@ -72,8 +72,10 @@ namespace Agilent.SAPhysics.DSPSignal
         public IDataBuffer Clone()
         {
             // The new object refers to the same three part objects, so no sample data is copied
-            // and writes through either object are seen by both.
-            return new MergedDataBuffer<T>(m_Buffers[0], m_Buffers[1], m_Buffers[2]);
+            // and writes through either object are seen by both. It starts on the same active part.
+            MergedDataBuffer<T> clone = new MergedDataBuffer<T>(m_Buffers[0], m_Buffers[1], m_Buffers[2]);
+            clone.m_ActiveBuffer = m_ActiveBuffer;
+            return clone;
         }
         
         /// <summary>
@@ -84,9 +86,13 @@ namespace Agilent.SAPhysics.DSPSignal
         /// <param name="len">length of samples to zero</param>
         public void Zero(int offset, int len)
         {
-            // Only the part selected for the calling thread is zeroed.
+            // Only the part selected for the calling thread is zeroed; a missing part has nothing
+            // to zero.
             int curBuff = this.CurrentBuffer();
-            m_Buffers[curBuff].Zero(offset, len);
+            if (m_Buffers[curBuff] != null)
+            {
+                m_Buffers[curBuff].Zero(offset, len);
+            }
         }
         
         /// <summary>
@@ -115,7 +121,7 @@ namespace Agilent.SAPhysics.DSPSignal
             bool retVal = true;
 
             // A type mismatch makes the result false, but the copy below still proceeds.
-            if (m_Buffers[0].DataType != source.DataType)
+            if (m_DataType != source.DataType)
             {
                 retVal = false;
             }

@@ -294,7 +294,7 @@ namespace Agilent.SAPhysics.DSPSignal
                 {
                     // Rounding from the cumulative fraction rather than a fixed slice size keeps
                     // the slices contiguous and makes them sum exactly to m_Length.
-                    int stop = (int)Math.Round(((i + 1) * m_Length) / (double)partitionCount);
+                    int stop = (int)Math.Round(((i + 1) * (double)m_Length) / (double)partitionCount);
                     // Every partition receives m_Offset as its reference, so the keys they report
                     // share one origin and stay ordered across partitions.
                     l.Add(new Enumerator(buffer, m_Offset + previousStop * dataElementsPerPoint,

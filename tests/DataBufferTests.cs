@@ -117,6 +117,7 @@ namespace DSPSignalTests
 
             IMergedDataBuffer clone = (IMergedDataBuffer)merged.Clone();
             Assert.Same(merged.GetBuffer(1), clone.GetBuffer(1));
+            Assert.Equal(1u, clone.ActiveBuffer);
             merged.Zero(0, 2);
             Assert.Equal(0.0, ((double[])merged.Buffer)[4]);
             Assert.False(merged.Resize(10));
@@ -134,6 +135,11 @@ namespace DSPSignalTests
 
             Assert.True(target.CopyFrom(source, 2));
             Assert.Equal(new[] { 0, 1, 0, 2, 0, 3 }, (int[])target.Buffer);
+
+            MergedDataBuffer<int> noMain = new MergedDataBuffer<int>(null, new DataBuffer<int>(new int[2], 2, 0, false), null);
+            IDataBuffer plain = source.GetBuffer(2);
+            Assert.True(noMain.CopyFrom(plain, 2));
+            Assert.Same(plain.Buffer, noMain.GetBuffer(0).Buffer);
         }
 
         [Fact]
@@ -176,6 +182,10 @@ namespace DSPSignalTests
                 while (part.MoveNext()) { keys.Add(part.Current.Key); }
             }
             Assert.Equal(new long[] { 0, 1, 2, 3 }, keys);
+
+            // (i + 1) * length passes int.MaxValue from the 2148th of 3000 partitions.
+            IEnumerable<int> large = new DataBuffer<int>(new int[1000000], 1000000, 0, false).Enumerate<int>();
+            Assert.Equal(1000000, ((OrderablePartitioner<int>)large).GetPartitions(3000).Sum(part => { int n = 0; while (part.MoveNext()) { n++; } return n; }));
         }
 
         [Fact]

@@ -49,6 +49,9 @@ namespace DSPSignalTests
             }
             Assert.Equal(new long[] { 0, 1, 2 }, keyed.Select(k => k.Key));
             Assert.Equal(new double[] { 1, 3, 5 }, keyed.Select(k => k.Value));
+
+            OrderablePartitioner<IList<int>> large = (OrderablePartitioner<IList<int>>)new ADCSignal(1000000).Enumerate<int>();
+            Assert.Equal(1000000, large.GetPartitions(3000).Sum(part => { int n = 0; while (part.MoveNext()) { n++; } return n; }));
         }
 
         [Fact]
