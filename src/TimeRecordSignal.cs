@@ -99,8 +99,8 @@ namespace Agilent.SAPhysics.DSPSignal
             {
                 if (this == source) break; // cannot copy from myself
 
-                // Only TimeRecordSignal sources are accepted; the base copy does not transfer
-                // SamplePeriod.
+                // Only TimeRecordSignal sources are accepted; the base copy also takes SamplePeriod,
+                // which is the DSPSignal Xincrement.
                 if (!(source is TimeRecordSignal))
                 {
                     PhysicsTrace.Trace(TraceEventType.Critical, "TimeRecordSignal.CopyFrom() - Source signal type does not match destination type");
