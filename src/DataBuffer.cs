@@ -386,10 +386,15 @@ namespace Agilent.SAPhysics.DSPSignal
         public IDataBuffer Clone()
         {
             int offset = 0;
-            // The data is taken first: with a segmented pool the allocation below may move the
-            // pool's current segment, and this buffer's Offset follows it.
-            DataBuffer<T> source = new DataBuffer<T>(new T[m_Length], m_Length, 0, false);
-            source.CopyFrom(this, m_Length);
+            IDataBuffer source = this;
+            if (m_MemoryPool is SegmentedMemoryPool<T>)
+            {
+                // The data is taken first: the allocation below may move the pool's current
+                // segment, and this buffer's Offset follows it.
+                DataBuffer<T> snapshot = new DataBuffer<T>(new T[m_Length], m_Length, 0, false);
+                snapshot.CopyFrom(this, m_Length);
+                source = snapshot;
+            }
             // The copy keeps the same pool and resize setting.
             DataBuffer<T> retData = new DataBuffer<T>(
                 (T[])m_MemoryPool.Allocate(m_Length, out offset), 
