@@ -67,7 +67,7 @@ namespace Agilent.SAPhysics.DSPSignal
             {
                 // The value is converted to the buffer's element type before storing, so narrowing
                 // rules of Convert apply, such as rounding when U is int.
-                m_Buffer.Buffer.SetValue((U)Convert.ChangeType(value, typeof(U)), m_Index * 2 + m_Buffer.Offset);
+                m_Buffer.Buffer.SetValue(Convert.ChangeType(value, typeof(U)), m_Index * 2 + m_Buffer.Offset);
             }
         }
         
@@ -84,7 +84,7 @@ namespace Agilent.SAPhysics.DSPSignal
             }
             set
             {
-                m_Buffer.Buffer.SetValue((U)Convert.ChangeType(value, typeof(U)), m_Index * 2 + 1 + m_Buffer.Offset);
+                m_Buffer.Buffer.SetValue(Convert.ChangeType(value, typeof(U)), m_Index * 2 + 1 + m_Buffer.Offset);
             }
         }
     }

@@ -100,7 +100,7 @@ namespace Agilent.SAPhysics.DSPSignal
                     // Boundaries are rounded shares of the length, so partitions differ by at most
                     // one element and the last one ends exactly at m_Length. For 10 items over 3
                     // partitions the ends are 3, 7 and 10, giving sizes 3, 4 and 3.
-                    int end = (int)Math.Round(((i + 1) * (double)m_Length) / (double)partitionCount);
+                    int end = (int)Math.Round((i + 1) * (double)m_Length / partitionCount);
                     // The range start is passed as the reference point, so the keys of orderable
                     // partitions count from 0 at the start of the range.
                     partitions.Add(new Enumerator((T[])m_Data.Buffer, m_Offset + start, end - start, m_Offset));

@@ -58,7 +58,7 @@ namespace Agilent.SAPhysics.DSPSignal
             T[] array = new T[size];
             newBufferOffset = 0;
 
-            return array as Array;
+            return array;
         }
     }
 }

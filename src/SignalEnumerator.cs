@@ -294,7 +294,7 @@ namespace Agilent.SAPhysics.DSPSignal
                 {
                     // Rounding from the cumulative fraction rather than a fixed slice size keeps
                     // the slices contiguous and makes them sum exactly to m_Length.
-                    int stop = (int)Math.Round(((i + 1) * (double)m_Length) / (double)partitionCount);
+                    int stop = (int)Math.Round((i + 1) * (double)m_Length / partitionCount);
                     // Every partition receives m_Offset as its reference, so the keys they report
                     // share one origin and stay ordered across partitions.
                     l.Add(new Enumerator(buffer, m_Offset + previousStop * dataElementsPerPoint,
@@ -358,7 +358,7 @@ namespace Agilent.SAPhysics.DSPSignal
                 {
                     // The key is the point index relative to the reference. Dividing by the order
                     // turns an element distance into a point count.
-                    get { return new KeyValuePair<long, IList<T>>((m_Index - m_Ref) / (long)m_Order, Current); }
+                    get { return new KeyValuePair<long, IList<T>>((m_Index - m_Ref) / m_Order, Current); }
                 }
 
                 public void Dispose()
