@@ -81,36 +81,36 @@ namespace Agilent.SAPhysics.DSPSignal
                 case DataType.Double:
                     // The three parts share this one array, so writing to one part never overlaps
                     // the others.
-                    double[] d = (double[])memoryPool.Allocate(totalSize, out offset);
+                    double[] doubles = (double[])memoryPool.Allocate(totalSize, out offset);
                     // Created with the non-resizable flag and without the pool, because each part
                     // is a fixed slice of a shared array.
-                    DataBuffer<double> buff0 = new DataBuffer<double>(d, size0, offset, false);
-                    DataBuffer<double> buff1 = new DataBuffer<double>(d, size1, offset + size0, false);
-                    DataBuffer<double> buff2 = new DataBuffer<double>(d, size2, offset + size0 + size1, false);
+                    DataBuffer<double> doublePart0 = new DataBuffer<double>(doubles, size0, offset, false);
+                    DataBuffer<double> doublePart1 = new DataBuffer<double>(doubles, size1, offset + size0, false);
+                    DataBuffer<double> doublePart2 = new DataBuffer<double>(doubles, size2, offset + size0 + size1, false);
                     // The merged buffer reports only the part currently selected, which is the
                     // first part by default.
-                    buff = new MergedDataBuffer<double>(buff0, buff1, buff2);
+                    buff = new MergedDataBuffer<double>(doublePart0, doublePart1, doublePart2);
                     break;
                 case DataType.Float:
-                    float[] f = (float[])memoryPool.Allocate(totalSize, out offset);
-                    DataBuffer<float> buff3 = new DataBuffer<float>(f, size0, offset, false);
-                    DataBuffer<float> buff4 = new DataBuffer<float>(f, size1, offset + size0, false);
-                    DataBuffer<float> buff5 = new DataBuffer<float>(f, size2, offset + size0 + size1, false);
-                    buff = new MergedDataBuffer<float>(buff3, buff4, buff5);
+                    float[] floats = (float[])memoryPool.Allocate(totalSize, out offset);
+                    DataBuffer<float> floatPart0 = new DataBuffer<float>(floats, size0, offset, false);
+                    DataBuffer<float> floatPart1 = new DataBuffer<float>(floats, size1, offset + size0, false);
+                    DataBuffer<float> floatPart2 = new DataBuffer<float>(floats, size2, offset + size0 + size1, false);
+                    buff = new MergedDataBuffer<float>(floatPart0, floatPart1, floatPart2);
                     break;
                 case DataType.Int:
-                    int[] i = (int[])memoryPool.Allocate(totalSize, out offset);
-                    DataBuffer<int> buff6 = new DataBuffer<int>(i, size0, offset, false);
-                    DataBuffer<int> buff7 = new DataBuffer<int>(i, size1, offset + size0, false);
-                    DataBuffer<int> buff8 = new DataBuffer<int>(i, size2, offset + size0 + size1, false);
-                    buff = new MergedDataBuffer<int>(buff6, buff7, buff8);
+                    int[] ints = (int[])memoryPool.Allocate(totalSize, out offset);
+                    DataBuffer<int> intPart0 = new DataBuffer<int>(ints, size0, offset, false);
+                    DataBuffer<int> intPart1 = new DataBuffer<int>(ints, size1, offset + size0, false);
+                    DataBuffer<int> intPart2 = new DataBuffer<int>(ints, size2, offset + size0 + size1, false);
+                    buff = new MergedDataBuffer<int>(intPart0, intPart1, intPart2);
                     break;
                 case DataType.UInt64:
-                    ulong[] l = (ulong[])memoryPool.Allocate(totalSize, out offset);
-                    DataBuffer<ulong> buff9 = new DataBuffer<ulong>(l, size0, offset, false);
-                    DataBuffer<ulong> buff10 = new DataBuffer<ulong>(l, size1, offset + size0, false);
-                    DataBuffer<ulong> buff11 = new DataBuffer<ulong>(l, size2, offset + size0 + size1, false);
-                    buff = new MergedDataBuffer<ulong>(buff9, buff10, buff11);
+                    ulong[] ulongs = (ulong[])memoryPool.Allocate(totalSize, out offset);
+                    DataBuffer<ulong> ulongPart0 = new DataBuffer<ulong>(ulongs, size0, offset, false);
+                    DataBuffer<ulong> ulongPart1 = new DataBuffer<ulong>(ulongs, size1, offset + size0, false);
+                    DataBuffer<ulong> ulongPart2 = new DataBuffer<ulong>(ulongs, size2, offset + size0 + size1, false);
+                    buff = new MergedDataBuffer<ulong>(ulongPart0, ulongPart1, ulongPart2);
                     break;
             }
 
@@ -171,22 +171,22 @@ namespace Agilent.SAPhysics.DSPSignal
                 case DataType.Double:
                     // Unlike the pool-based overload, each part gets its own separate array
                     // starting at offset 0.
-                    DataBuffer<double> buff0 = new DataBuffer<double>(new double[size0], size0, 0, true);
-                    DataBuffer<double> buff1 = new DataBuffer<double>(new double[size1], size1, 0, true);
-                    DataBuffer<double> buff2 = new DataBuffer<double>(new double[size2], size2, 0, true);
-                    buff = new MergedDataBuffer<double>(buff0, buff1, buff2);
+                    DataBuffer<double> doublePart0 = new DataBuffer<double>(new double[size0], size0, 0, true);
+                    DataBuffer<double> doublePart1 = new DataBuffer<double>(new double[size1], size1, 0, true);
+                    DataBuffer<double> doublePart2 = new DataBuffer<double>(new double[size2], size2, 0, true);
+                    buff = new MergedDataBuffer<double>(doublePart0, doublePart1, doublePart2);
                     break;
                 case DataType.Float:
-                    DataBuffer<float> buff3 = new DataBuffer<float>(new float[size0], size0, 0, true);
-                    DataBuffer<float> buff4 = new DataBuffer<float>(new float[size1], size1, 0, true);
-                    DataBuffer<float> buff5 = new DataBuffer<float>(new float[size2], size2, 0, true);
-                    buff = new MergedDataBuffer<float>(buff3, buff4, buff5);
+                    DataBuffer<float> floatPart0 = new DataBuffer<float>(new float[size0], size0, 0, true);
+                    DataBuffer<float> floatPart1 = new DataBuffer<float>(new float[size1], size1, 0, true);
+                    DataBuffer<float> floatPart2 = new DataBuffer<float>(new float[size2], size2, 0, true);
+                    buff = new MergedDataBuffer<float>(floatPart0, floatPart1, floatPart2);
                     break;
                 case DataType.Int:
-                    DataBuffer<int> buff6 = new DataBuffer<int>(new int[size0], size0, 0, true);
-                    DataBuffer<int> buff7 = new DataBuffer<int>(new int[size1], size1, 0, true);
-                    DataBuffer<int> buff8 = new DataBuffer<int>(new int[size2], size2, 0, true);
-                    buff = new MergedDataBuffer<int>(buff6, buff7, buff8);
+                    DataBuffer<int> intPart0 = new DataBuffer<int>(new int[size0], size0, 0, true);
+                    DataBuffer<int> intPart1 = new DataBuffer<int>(new int[size1], size1, 0, true);
+                    DataBuffer<int> intPart2 = new DataBuffer<int>(new int[size2], size2, 0, true);
+                    buff = new MergedDataBuffer<int>(intPart0, intPart1, intPart2);
                     break;
             }
 

@@ -229,12 +229,12 @@ namespace Agilent.SAPhysics.DSPSignal
                         case DataType.Double:
                             DataBuffer<int> intBufferA = (DataBuffer<int>)adcSource.Data;
                             DataBuffer<double> doubleBufferB = (DataBuffer<double>)this.m_Data;
-                            double scaleC = adcSource.ScaleValue;
+                            double scale = adcSource.ScaleValue;
                             for (int index = 0; index < numberPoints; ++index)
                             {
                                 // Unpacked data takes every other int, e.g. point 3 reads int 6.
                                 int srcIndex = adcSource.Packed ? index : index * 2;
-                                doubleBufferB[index, IndexerType.ComplexReal] = intBufferA[srcIndex] * scaleC;
+                                doubleBufferB[index, IndexerType.ComplexReal] = intBufferA[srcIndex] * scale;
                                 doubleBufferB[index, IndexerType.ComplexImaginary] = 0.0;
                             }
                             break;
@@ -242,11 +242,11 @@ namespace Agilent.SAPhysics.DSPSignal
                         case DataType.Float:
                             intBufferA = (DataBuffer<int>)adcSource.Data;
                             DataBuffer<float> floatBufferF = (DataBuffer<float>)this.m_Data;
-                            float scaleD = (float)adcSource.ScaleValue;
+                            float scaleF = (float)adcSource.ScaleValue;
                             for (int index = 0; index < numberPoints; ++index)
                             {
                                 int srcIndex = adcSource.Packed ? index : index * 2;
-                                floatBufferF[index, IndexerType.ComplexReal] = intBufferA[srcIndex] * scaleD;
+                                floatBufferF[index, IndexerType.ComplexReal] = intBufferA[srcIndex] * scaleF;
                                 floatBufferF[index, IndexerType.ComplexImaginary] = 0.0f;
                             }
                             break;

@@ -285,7 +285,7 @@ namespace Agilent.SAPhysics.DSPSignal
             /// </summary>
             private IList<Enumerator> GeneratePartitions(int partitionCount)
             {
-                List<Enumerator> l = new List<Enumerator>(partitionCount);
+                List<Enumerator> partitions = new List<Enumerator>(partitionCount);
                 T[] buffer = (T[])m_Signal.Data.Buffer;
                 int dataElementsPerPoint = m_Signal.DataElementsPerPoint;
 
@@ -297,12 +297,12 @@ namespace Agilent.SAPhysics.DSPSignal
                     int stop = (int)Math.Round((i + 1) * (double)m_Length / partitionCount);
                     // Every partition receives m_Offset as its reference, so the keys they report
                     // share one origin and stay ordered across partitions.
-                    l.Add(new Enumerator(buffer, m_Offset + previousStop * dataElementsPerPoint,
+                    partitions.Add(new Enumerator(buffer, m_Offset + previousStop * dataElementsPerPoint,
                         stop - previousStop, dataElementsPerPoint, m_Offset));
                     previousStop = stop;
                 }
 
-                return l;
+                return partitions;
             }
 
             public override IList<IEnumerator<IList<T>>> GetPartitions(int partitionCount)
@@ -318,7 +318,7 @@ namespace Agilent.SAPhysics.DSPSignal
             }
 
             /**********************************************************************
-             *                      SignalEnumerator                              *
+             *                      Enumerator                                    *
              **********************************************************************/
             private class Enumerator : IEnumerator<IList<T>>, IEnumerator<KeyValuePair<long, IList<T>>>
             {
