@@ -244,12 +244,7 @@ namespace Agilent.SAPhysics.DSPSignal
                 // refreshed on every read. Before the pool's first allocation that offset is -1.
                 if (m_MemoryPool is SegmentedMemoryPool<T>)
                 {
-                    int new_offset = ((SegmentedMemoryPool<T>)m_MemoryPool).CurrentSegmentOffset;
-                    
-                    if (m_Offset != new_offset)
-                    {
-                        m_Offset = new_offset;
-                    }
+                    m_Offset = ((SegmentedMemoryPool<T>)m_MemoryPool).CurrentSegmentOffset;
                 }
                 
                 return m_Offset;

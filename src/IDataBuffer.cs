@@ -1,6 +1,5 @@
 using System;
 using Agilent.Common.MemoryManager;
-using Agilent.SAPhysics.DSPSignal;
 
 namespace Agilent.SAPhysics.DSPSignal
 {
