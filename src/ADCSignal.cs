@@ -98,7 +98,7 @@ namespace Agilent.SAPhysics.DSPSignal
         /// <summary>
         /// Format-aware version of m_Data reference
         /// </summary>
-        public DataBuffer<int> DefaultData
+        public new DataBuffer<int> DefaultData
         {
             get
             {

@@ -74,7 +74,7 @@ namespace Agilent.SAPhysics.DSPSignal
         /// <summary>
         /// Return the default data buffer
         /// </summary>
-        public DataBuffer<int> DefaultData
+        public new DataBuffer<int> DefaultData
         {
             // Returns null when there is no buffer or when the buffer does not hold ints; the cast
             // failure is only traced.
